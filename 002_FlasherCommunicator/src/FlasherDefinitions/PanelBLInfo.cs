@@ -1,0 +1,11 @@
+namespace FlasherCommunicator.FlasherDefinitions
+{
+    public static class PanelBLInfo
+    {
+        public static int productCode;
+	    public static int pcbNo;
+	    public static int pcbRev;
+	    public static int swVer;
+	    public static bool isValid;
+    }
+}
