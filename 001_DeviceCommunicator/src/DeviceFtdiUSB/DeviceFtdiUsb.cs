@@ -32,7 +32,7 @@ namespace DeviceCommunicator.DeviceFtdiUSB
         {
             get
             {
-                throw new NotImplementedException("");
+                return false;   // No FTDI driver in this build.
             }
         }
 

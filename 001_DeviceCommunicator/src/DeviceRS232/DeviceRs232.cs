@@ -1,4 +1,6 @@
 using System;
+using System.IO.Ports;
+using System.Linq;
 using DeviceCommunicator.DeviceFactory;
 using DeviceCommunicator.DeviceInterface;
 using DeviceCommunicator.DeviceEnums;
@@ -6,139 +8,163 @@ using DeviceCommunicator.DeviceEnums;
 namespace DeviceCommunicator.DeviceRS232
 {
     /// <summary>
-    /// ************* STUB *************
+    /// RS232 device on a serial port: 115200 baud, 8 data bits, no parity, one stop bit.
     /// </summary>
     public class DeviceRs232 : IDeviceCommunicator
     {
+        private const int BAUD_RATE = 115200;
+
+        private string      port_name;
+        private SerialPort  serial_port;
+
         /// <summary>
-        /// ************* STUB *************
+        /// C'Tor for the port of this name, e.g. "COM3".
         /// </summary>
         public DeviceRs232(string portName)
         {
+            port_name = portName;
+            IsOpen = false;
         }
 
         #region IDeviceCommunicator member implementation
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
-        public bool IsOpen
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
-        }
+        public bool IsOpen { get; private set; }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public string Port
         {
             get
             {
-                throw new NotImplementedException();
+                return port_name;
             }
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public bool Present
         {
             get
             {
-                throw new NotImplementedException();
+                return SerialPort.GetPortNames().Contains(port_name);
             }
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public DeviceTypes DeviceType
         {
             get
             {
-                throw new NotImplementedException();
+                return DeviceTypes.RS232;
             }
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public event EventHandler<TOnTxCompleteArgs> OnTxComplete;
-
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public event EventHandler<TOnRxReceivedArgs> OnRxReceived;
-
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public event EventHandler<TOnChannelFailureArgs> OnChannelFailure;
-
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public event EventHandler<TOnChannelClosedArgs> OnChannelClosed;
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public void CloseConnection()
         {
-            throw new NotImplementedException();
+            if (IsOpen)
+            {
+                try
+                {
+                    IsOpen = false;
+                    serial_port.DataReceived -= DataReceived;
+                    serial_port.ErrorReceived -= ErrorReceived;
+                    serial_port.Close();
+                    serial_port.Dispose();
+                    serial_port = null;
+                    NotifyChannelClosed(new TOnChannelClosedArgs(this));
+                }
+                catch
+                {
+                    NotifyChannelFailure(new TOnChannelFailureArgs(this, ComFailTypes.CloseConnection));
+                }
+            }
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public void NotifyChannelClosed(TOnChannelClosedArgs args)
         {
-            throw new NotImplementedException();
+            OnChannelClosed?.Invoke
+                (this, args);
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public void NotifyChannelFailure(TOnChannelFailureArgs args)
         {
-            throw new NotImplementedException();
+            OnChannelFailure?.Invoke
+                (this, args);
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public void NotifyRxReceived(TOnRxReceivedArgs args)
         {
-            throw new NotImplementedException();
+            OnRxReceived?.Invoke
+                (this, args);
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public void NotifyTxComplete(TOnTxCompleteArgs args)
         {
-            throw new NotImplementedException();
+            OnTxComplete?.Invoke
+                (this, args);
         }
 
         /// <summary>
-        /// ************* STUB *************
+        /// Opens the port; the port's own exception tells why it can't be opened.
         /// </summary>
         public bool OpenConnection()
         {
-            throw new NotImplementedException();
+            if (IsOpen)
+            {
+                CloseConnection();
+            }
+
+            serial_port = new SerialPort(port_name, BAUD_RATE, Parity.None, 8, StopBits.One);
+            serial_port.DataReceived += DataReceived;
+            serial_port.ErrorReceived += ErrorReceived;
+            serial_port.Open();
+            IsOpen = true;
+
+            return IsOpen;
         }
 
-        /// <summary>
-        /// ************* STUB *************
-        /// </summary>
         public void Transmit(byte[] data)
         {
-            throw new NotImplementedException();
+            if (IsOpen)
+            {
+                try
+                {
+                    serial_port.Write(data, 0, data.Length);
+                    NotifyTxComplete(new TOnTxCompleteArgs(this, data));
+                }
+                catch
+                {
+                    NotifyChannelFailure(new TOnChannelFailureArgs(this, ComFailTypes.Transmit));
+                }
+            }
         }
 
         #endregion
+
+        /// <summary>
+        /// Passes the bytes received to the owner.
+        /// </summary>
+        private void DataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            try
+            {
+                byte[] rx_data = new byte[serial_port.BytesToRead];
+                int rx_read_count = serial_port.Read(rx_data, 0, rx_data.Length);
+                if (rx_read_count > 0)
+                {
+                    Array.Resize(ref rx_data, rx_read_count);
+                    NotifyRxReceived(new TOnRxReceivedArgs(this, rx_data));
+                }
+            }
+            catch
+            {
+                ErrorReceived(sender, null);
+            }
+        }
+
+        private void ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
+        {
+            NotifyChannelFailure(new TOnChannelFailureArgs(this, ComFailTypes.Receive));
+        }
     }
 }

@@ -149,6 +149,7 @@ namespace DeviceCommunicator.DeviceSeggerUSB
         /// </summary>
         public void Start()
         {
+            ChannelClosed = false;
             background_worker.RunWorkerAsync();
         }
 

@@ -154,6 +154,7 @@ namespace DeviceCommunicator.DeviceSeggerUSB
         /// </summary>
         public void Start()
         {
+            ChannelClosed = false;
             background_worker.RunWorkerAsync();
         }
 

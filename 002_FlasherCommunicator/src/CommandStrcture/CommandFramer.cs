@@ -40,7 +40,7 @@ namespace FlasherCommunicator.CommandStrcture
             processor = FlasherGlobalDefinitions.Processor;
             if(processor == TProcessor.processor_M16C || processor == TProcessor.processor_M16C64 || processor == TProcessor.processor_M16C62P)
             {
-                ID_Code = 0xF5.ToString() + 0xDF.ToString() + 0xFF.ToString() + 15.ToString() + 7.ToString();
+                ID_Code = 0xF5.ToString("X") + 0xDF.ToString("X") + 0xFF.ToString("X") + 15.ToString("X2") + 7.ToString("X2");
             }
             else
             {
@@ -126,6 +126,22 @@ namespace FlasherCommunicator.CommandStrcture
             byte[] checkEraseBlocksStatus = { 0x70 };
             SendBytes = checkEraseBlocksStatus;
             return checkEraseBlocksStatus;
+        }
+
+        /**
+        * Program one 256 byte page: address bits 8-15 and 16-23, then the page's bytes
+        * 
+        * @returns {byte[]} - command bytes
+        */
+        internal static byte[] CMND_PROGRAM_PAGE(uint address, byte[] page_data)
+        {
+            byte[] programPageCMND = new byte[3 + page_data.Length];
+            programPageCMND[0] = 0x41;
+            programPageCMND[1] = (byte)(address >> 8);
+            programPageCMND[2] = (byte)(address >> 16);
+            page_data.CopyTo(programPageCMND, 3);
+            SendBytes = programPageCMND;
+            return programPageCMND;
         }
 
         /**

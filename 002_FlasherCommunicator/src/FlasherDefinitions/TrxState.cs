@@ -4,6 +4,8 @@ namespace FlasherCommunicator.FlasherDefinitions
     {
         E_RX_IDLE=0,
         E_RX_WAIT_FOR_ACK,
-        E_RX_WAIT_FOR_DATA
+        E_RX_WAIT_FOR_DATA,
+        WaitInDataReply,
+        WriteRead
     }
 }

@@ -56,7 +56,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
                     deviceCommnunicator = new FactoryDeviceCommunicator();
                 }
 
-                channel = deviceCommnunicator.GetDeviceType("COM3", DeviceTypes.Serial);
+                channel = deviceCommnunicator.GetDeviceType("COM3", DeviceTypes.RS232);
 
                 if (!Directory.Exists(_dirName))
                 {
