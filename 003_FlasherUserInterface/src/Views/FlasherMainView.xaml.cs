@@ -19,6 +19,8 @@ namespace Flasher_UserInterface.Views
         {
             InitializeComponent();
 
+            this.DataContext = flasherViewModel;
+
             this.MouseDown += Window_MouseDown;
 
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
