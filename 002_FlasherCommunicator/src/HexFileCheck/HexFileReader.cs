@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using FlasherCommunicator.FlasherDefinitions;
+using FlasherCommunicator.Utilities;
 
 namespace FlasherCommunicator.HexFileCheck
 {
@@ -57,13 +58,12 @@ namespace FlasherCommunicator.HexFileCheck
                     return HexFileCode.hex_file_CHECKSUM_ERROR;
                 }
 
-                uint address = (uint)ValidateHexFile.HexStrToInt(line.Substring(3, 4));
-                int type = ValidateHexFile.HexStrToInt(line.Substring(7, 2));
-                byte[] data = new byte[(line.Length - 11) / 2];
-                for (int i = 0; i < data.Length; i++)
-                {
-                    data[i] = (byte)ValidateHexFile.HexStrToInt(line.Substring(9 + (2 * i), 2));
-                }
+                // Length, address (2), type, data, checksum.
+                byte[] record = Utils.StringToByteArray(line.Substring(1));
+                uint address = (uint)((record[1] << 8) | record[2]);
+                int type = record[3];
+                byte[] data = new byte[record.Length - 5];
+                Array.Copy(record, 4, data, 0, data.Length);
                 uint value = (data.Length >= 2) ? (uint)((data[0] << 8) | data[1]) : 0;
 
                 switch (type)

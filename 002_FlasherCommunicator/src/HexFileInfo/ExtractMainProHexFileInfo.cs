@@ -36,8 +36,16 @@ namespace FlasherCommunicator.HexFileInfo
             PanelAppInfo.pcb_no = (ushort)info[9];
             PanelAppInfo.minor_sw_rev = (byte)info[10];
             PanelAppInfo.major_sw_rev = (byte)info[11];
-            info.Add((FlasherGlobalDefinitions.Image.Length + PACKET_SIZE - 1) / PACKET_SIZE);
+            info.Add(PacketCount());
             return info;
+        }
+
+        /// <summary>
+        /// Packets that write the image read last: its length / 128, rounded up.
+        /// </summary>
+        public static int PacketCount()
+        {
+            return (FlasherGlobalDefinitions.Image.Length + PACKET_SIZE - 1) / PACKET_SIZE;
         }
     }
 }

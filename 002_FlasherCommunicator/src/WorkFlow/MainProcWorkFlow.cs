@@ -48,7 +48,7 @@ namespace FlasherCommunicator.WorkFlow
         {
             FlashProgress = 0;
             next_packet = 0;
-            packet_count = (FlasherGlobalDefinitions.Image.Length + ExtractMainProHexFileInfo.PACKET_SIZE - 1) / ExtractMainProHexFileInfo.PACKET_SIZE;
+            packet_count = ExtractMainProHexFileInfo.PacketCount();
             rx_frame.Clear();
             trxState = TrxState.WaitInDataReply;
             Send(CMND_READ_BOOT_LOADER_INFO, new byte[0]);
