@@ -26,7 +26,7 @@ namespace Flasher.Tests
         [Fact]
         public async Task EveryImageByteIsWrittenInPacketsThenTheApplicationRuns()
         {
-            byte[] image = HexFiles.Image(300, 0, 1);
+            byte[] image = HexFiles.Image(101 * 128 + 44, 0, 1);
             File.Delete(logFile);
             using var pty = new PanelPty();
             pty.LinkAsCom3();
@@ -39,18 +39,19 @@ namespace Flasher.Tests
             List<byte[]> frames = await panel;
 
             Assert.Equal(MainPanel.Frame(0x49), frames[0]);
-            List<byte[]> packets = frames.Skip(1).Take(3).ToList();
+            List<byte[]> packets = frames.Skip(1).Take(102).ToList();
             for (int i = 0; i < packets.Count; i++)
             {
                 byte[] payload = image.Skip(128 * i).Take(128).ToArray();
                 Assert.Equal(MainPanel.Frame(new byte[] { 0x57 }.Concat(BitConverter.GetBytes(0x08000000 + 128 * i)).Concat(payload).ToArray()), packets[i]);
             }
-            Assert.Equal(MainPanel.Frame(0x55), frames[4]);
-            Assert.Equal(new[] { 1, 2, 3 }, progress);
+            Assert.Equal(MainPanel.Frame(0x55), frames[103]);
+            Assert.Equal(Enumerable.Range(1, 100).Concat(new[] { 102, 103 }), progress);
+            Assert.True(progress.Last() >= (int)flow.GetHexInfo()[13]);
             Assert.Equal(0, flow.NoResponse);
             string log = File.ReadAllText(logFile);
             Assert.Contains("PacketCount 1-:", log);
-            Assert.Contains("PacketCount 3-:", log);
+            Assert.Contains("PacketCount 103-:", log);
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace FlasherCommunicator.WorkFlow
         /// </summary>
         public FlashCommand flashCMd = new FlashCommand();
         /// <summary>
-        /// Packets acknowledged; 101 when the panel refuses to be programmed.
+        /// Packets acknowledged, stepping over 101: 101 means the panel refuses to be programmed.
         /// </summary>
         public int FlashProgress { get; private set; }
         public event EventHandler ProgressChanged;
@@ -96,7 +96,7 @@ namespace FlasherCommunicator.WorkFlow
                     trxState = TrxState.E_RX_IDLE;
                     Send(CMND_RUN_APPLICATION, new byte[0]);
                 }
-                FlashProgress++;
+                FlashProgress += (FlashProgress == PANEL_REFUSED - 1) ? 2 : 1;
                 ProgressChanged?.Invoke(this, EventArgs.Empty);
             }
         }

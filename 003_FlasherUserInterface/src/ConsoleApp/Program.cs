@@ -43,7 +43,10 @@ namespace Flasher_UserInterface.ConsoleApp
             flasherFlow.FlasherProgressChanged += (sender, e) =>
             {
                 sinceProgress.Restart();
-                Console.WriteLine("Programming " + proName + ": " + flasherFlow.DataProgress + " of " + progressMax);
+                if (flasherFlow.DataProgress <= progressMax)
+                {
+                    Console.WriteLine("Programming " + proName + ": " + flasherFlow.DataProgress + " of " + progressMax);
+                }
             };
             Console.WriteLine("Programming " + proName + ": " + Path.GetFileName(args[0]));
             flasherFlow.FlasherWorkFlow(true);
