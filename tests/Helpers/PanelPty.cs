@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace Flasher.Tests.Helpers
 {
@@ -30,6 +31,16 @@ namespace Flasher.Tests.Helpers
 
         private readonly int master;
         private readonly int slave;
+
+        /// <summary>
+        /// The SEGGER channel's workers hold two pool threads while it is open and hand
+        /// each reply on through the pool; on a small, busy machine the pool's slow
+        /// growth would hold the first reply past its 2 s.
+        /// </summary>
+        static PanelPty()
+        {
+            ThreadPool.SetMinThreads(8, 8);
+        }
 
         /// <summary>
         /// Path of the slave side.
