@@ -27,7 +27,7 @@ namespace Flasher.Tests
         public async Task EveryImageByteIsWrittenInPacketsThenTheApplicationRuns()
         {
             byte[] image = HexFiles.Image(101 * 128 + 44, 0, 1);
-            File.Delete(logFile);
+            if (File.Exists(logFile)) File.Delete(logFile);
             using var pty = new PanelPty();
             pty.LinkAsCom3();
             FlasherFlow flow = ChooseImage(image);
@@ -47,7 +47,9 @@ namespace Flasher.Tests
             }
             Assert.Equal(MainPanel.Frame(0x55), frames[103]);
             Assert.Equal(Enumerable.Range(1, 100).Concat(new[] { 102, 103 }), progress);
-            Assert.True(progress.Last() >= (int)flow.GetHexInfo()[13]);
+            int end = (int)flow.GetHexInfo()[13];
+            Assert.Equal(end, progress.Last());
+            Assert.All(progress.SkipLast(1), p => Assert.True(p < end));
             Assert.Equal(0, flow.NoResponse);
             string log = File.ReadAllText(logFile);
             Assert.Contains("PacketCount 1-:", log);

@@ -23,7 +23,8 @@ namespace FlasherCommunicator.HexFileInfo
         }
 
         /// <summary>
-        /// The image's information (see HexFileReader.ImageInfo) and its packet count; fills PanelAppInfo.
+        /// The image's information (see HexFileReader.ImageInfo) and the last progress its programming
+        /// publishes, the end the window and the command line compare with; fills PanelAppInfo.
         /// </summary>
         public List<object> ExtractAPPBInfo()
         {
@@ -36,7 +37,8 @@ namespace FlasherCommunicator.HexFileInfo
             PanelAppInfo.pcb_no = (ushort)info[9];
             PanelAppInfo.minor_sw_rev = (byte)info[10];
             PanelAppInfo.major_sw_rev = (byte)info[11];
-            info.Add(PacketCount());
+            // The packet count, plus one past 100: MainProcWorkFlow's progress steps over 101, the refusal.
+            info.Add(PacketCount() > 100 ? PacketCount() + 1 : PacketCount());
             return info;
         }
 

@@ -43,7 +43,7 @@ namespace Flasher_UserInterface.ConsoleApp
             flasherFlow.FlasherProgressChanged += (sender, e) =>
             {
                 sinceProgress.Restart();
-                if (flasherFlow.DataProgress <= progressMax)
+                if (flasherFlow.DataProgress != PanelRefused)
                 {
                     Console.WriteLine("Programming " + proName + ": " + flasherFlow.DataProgress + " of " + progressMax);
                 }
