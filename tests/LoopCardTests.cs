@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using DeviceCommunicator.DeviceSeggerUSB;
 using Flasher.Tests.Helpers;
 using Flasher_UserInterface.WorkFlowEngine;
+using FlasherCommunicator.FlasherDefinitions;
+using FlasherCommunicator.WorkFlow;
 using Xunit;
 
 namespace Flasher.Tests
@@ -38,12 +42,20 @@ namespace Flasher.Tests
             Task<List<byte[]>> played = Task.Factory.StartNew(panel, TaskCreationOptions.LongRunning);
             flow.FlasherWorkFlow(false);
             List<byte[]> commands = await played;
-            for (int wait = 0; wait < 100 && responses.Count == 0; wait++)
+            await Until(() => responses.Count > 0);
+            await Task.Delay(100);
+            return commands;
+        }
+
+        /// <summary>
+        /// Waits up to 5 s for done.
+        /// </summary>
+        private static async Task Until(Func<bool> done)
+        {
+            for (int wait = 0; wait < 100 && !done(); wait++)
             {
                 await Task.Delay(50);
             }
-            await Task.Delay(100);
-            return commands;
         }
 
         [Fact]
@@ -103,6 +115,113 @@ namespace Flasher.Tests
             await Program(HexFiles.LoopCard(HexFiles.Image(600, 0xC257, 0x21)), () => new List<byte[]>());
 
             Assert.Equal(new[] { 1 }, responses);
+        }
+
+        [Fact]
+        public async Task IdCodeBytesBelow16AreSentWhole()
+        {
+            byte[] blank = FlasherGlobalDefinitions.TiDArray;
+            FlasherGlobalDefinitions.TiDArray = new byte[] { 0x0A, 0x01, 0xFF, 0x00, 0x10, 0x05, 0xFF };
+            try
+            {
+                List<byte[]> commands = await Program(HexFiles.LoopCard(HexFiles.Image(600, 0xC257, 0x21)), () => LoopCardPanel.Play(pty, 0, otherProductCode: 0x22));
+
+                Assert.Equal(new byte[] { 0xF5, 0xDF, 0xFF, 0x00, 0x07, 0x0A, 0x01, 0xFF, 0x00, 0x10, 0x05, 0xFF }, commands[2]);
+            }
+            finally
+            {
+                FlasherGlobalDefinitions.TiDArray = blank;
+            }
+        }
+
+        [Fact]
+        public async Task FlashingAgainAfterADisconnectProgramsAfresh()
+        {
+            Assert.Equal("LoopCard", flow.GetProcessorName(HexFiles.LoopCard(HexFiles.Image(600, 0xC257, 0x21))));
+            var workFlow = new FlasherWorkFlow();
+            var noResponses = new List<int>();
+            workFlow.DeviceResponse += (s, e) => noResponses.Add(workFlow.NoResponse);
+            using (var unplugged = new PanelPty())
+            {
+                Environment.SetEnvironmentVariable("SEGGER_USB_DEVICE", unplugged.Path);
+                workFlow.FlashDevice();
+                unplugged.Read(1);
+            }
+            await Until(() => noResponses.Count == 1);
+
+            Environment.SetEnvironmentVariable("SEGGER_USB_DEVICE", pty.Path);
+            Task<List<byte[]>> played = Task.Factory.StartNew(() => LoopCardPanel.Play(pty, 3), TaskCreationOptions.LongRunning);
+            workFlow.FlashDevice();
+            await played;
+            await Until(() => noResponses.Count == 2);
+
+            Assert.Equal(new[] { 2, 0 }, noResponses);
+        }
+
+        /// <summary>
+        /// A UI thread's context: what is posted to it runs when the thread is free.
+        /// </summary>
+        private sealed class UiThreadContext : SynchronizationContext
+        {
+            private readonly Queue<Action> posted = new Queue<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (posted)
+                {
+                    posted.Enqueue(() => d(state));
+                }
+            }
+
+            public void RunPosted()
+            {
+                lock (posted)
+                {
+                    while (posted.Count > 0)
+                    {
+                        posted.Dequeue()();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ChannelClosesOnTheThreadThatOpenedIt()
+        {
+            var usb = new DeviceSeggerUsb();
+            bool opened = false;
+            var ui = new Thread(() =>
+            {
+                var context = new UiThreadContext();
+                SynchronizationContext.SetSynchronizationContext(context);
+                opened = usb.OpenConnection();
+                usb.CloseConnection();
+                context.RunPosted();
+            }) { IsBackground = true };
+
+            ui.Start();
+
+            Assert.True(ui.Join(5000));
+            Assert.True(opened);
+        }
+
+        /// <summary>
+        /// Twenty read time-outs of 1 s in a row make the channel unusable; time-outs with data between them don't.
+        /// </summary>
+        [Fact]
+        public void ChannelIdleForSecondsAtATimeStaysUsable()
+        {
+            var usb = new DeviceSeggerUsb();
+            int failures = 0;
+            usb.OnChannelFailure += (s, e) => failures++;
+            Assert.True(usb.OpenConnection());
+
+            Thread.Sleep(11000);
+            pty.Write(0x06);
+            Thread.Sleep(11000);
+            usb.CloseConnection();
+
+            Assert.Equal(0, failures);
         }
     }
 }

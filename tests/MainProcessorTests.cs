@@ -72,6 +72,25 @@ namespace Flasher.Tests
         }
 
         [Fact]
+        public async Task AfterTheConnectionIsResetTheSameFlowFlashesAgain()
+        {
+            using var pty = new PanelPty();
+            pty.LinkAsCom3();
+            FlasherFlow flow = ChooseImage(HexFiles.Image(300, 0, 1));
+
+            for (int run = 0; run < 2; run++)
+            {
+                Task<List<byte[]>> panel = Task.Factory.StartNew(() => MainPanel.Play(pty, 0), TaskCreationOptions.LongRunning);
+                flow.FlasherWorkFlow(false);
+                List<byte[]> frames = await panel;
+                Assert.Equal(MainPanel.Frame(0x49), frames[0]);
+                Assert.Equal(MainPanel.Frame(0x55), frames.Last());
+                flow.ResetConnection();
+            }
+            Assert.Equal(0, flow.NoResponse);
+        }
+
+        [Fact]
         public void NoCom3GivesNoResponse1()
         {
             PanelPty.UnlinkCom3();

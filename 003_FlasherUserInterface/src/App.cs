@@ -51,9 +51,10 @@ namespace Flasher_UserInterface
                     flasherMainView.ShowDialog();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown();
             }
         }
 
@@ -108,7 +109,7 @@ namespace Flasher_UserInterface
             {
                 string path = Application.Current.Resources["splashscreen"].ToString();
                 SplashScreen splashScreen = new SplashScreen(path);
-                splashScreen.Show(false);
+                splashScreen.Show(true);
                 Thread.Sleep(3000);
             }
             catch (Exception)

@@ -117,6 +117,7 @@ namespace DeviceCommunicator.DeviceSeggerUSB
 
                         if (rx_read_count > 0)
                         {
+                            faiure_count = 0;
                             rx_buffer_actual = new byte[rx_read_count];
                             Array.Copy(rxData, rx_buffer_actual, rx_read_count);
                             background_worker.ReportProgress
@@ -141,6 +142,8 @@ namespace DeviceCommunicator.DeviceSeggerUSB
 
                 Thread.Sleep(1);
             }
+
+            ChannelClosed = true;
         }
 
         /// <summary>

@@ -134,6 +134,8 @@ namespace DeviceCommunicator.DeviceSeggerUSB
 
                 Thread.Sleep(1);
             }
+
+            ChannelClosed = true;
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace FlasherCommunicator.CommandStrcture
                         
             for(int count = 0; count < bytes; count++)
             {
-                ID_Code += FlasherGlobalDefinitions.TiDArray[count].ToString("X");
+                ID_Code += FlasherGlobalDefinitions.TiDArray[count].ToString("X2");
                 ID_Code = ID_Code ?? "";
             }
             processor = FlasherGlobalDefinitions.Processor;
@@ -49,7 +49,7 @@ namespace FlasherCommunicator.CommandStrcture
 
             for (int count = 0; count < bytes; count++)
             {
-                ID_Code += FlasherGlobalDefinitions.TiDArray[count].ToString("X");
+                ID_Code += FlasherGlobalDefinitions.TiDArray[count].ToString("X2");
             }
 
                 return SendBytes = Utils.StringToByteArray(ID_Code);

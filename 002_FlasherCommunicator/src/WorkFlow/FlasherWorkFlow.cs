@@ -52,6 +52,7 @@ namespace FlasherCommunicator.WorkFlow
             Task.Factory.StartNew(() =>
             {
                 ProgramFailures? failure;
+                channel_failed = false;
                 channel = new FactoryDeviceCommunicator().GetDeviceType(RS232_PORT_NAME);
                 channel.OnRxReceived += Channel_OnRxReceived;
                 channel.OnChannelFailure += Channel_OnChannelFailure;

@@ -856,7 +856,7 @@ namespace Flasher_UserInterface.ViewModels
                 _selectedIndex = value;
                 if (SelectedIndex != -1)
                 {
-                    FlasherModel.FilePathName = HexFileInfo[SelectedIndex].HexFile;
+                    FlasherModel.FilePathName = HexFileInfo[SelectedIndex].HexPathName;
                     SelectHexFile();
                     RaisePropertyChanged("SelectedIndex");
                 }

@@ -65,6 +65,11 @@ namespace Flasher_UserInterface.WorkFlowEngine
 
                 _fileName = Path.Combine(_dirName, "Logger.txt");
 
+                if (abstractLogger == null)
+                {
+                    abstractLogger = new FactoryLogger();
+                }
+
                 fileLogger = abstractLogger.GetLogType(LogTypes.File);
 
                 if (channel != null)
@@ -234,7 +239,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
                             WorkFlowEvents();
                         });
 
-                        Task.Factory.StartNew(() => ConnectPanel(),
+                        Task connectPanel = Task.Factory.StartNew(() => ConnectPanel(),
                             System.Threading.CancellationToken.None,
                             TaskCreationOptions.None,
                             TaskScheduler.Default);
@@ -243,6 +248,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
 
                         Task.Factory.StartNew(() =>
                         {
+                            connectPanel.Wait();
                             ProgramMainProcessor();
                         });
                     }
