@@ -27,7 +27,7 @@ namespace Flasher.Tests
             PanelPty.UnlinkCom3();
             Environment.SetEnvironmentVariable("SEGGER_USB_DEVICE", pty.Path);
             flow.FlasherProgressChanged += (s, e) => progress.Add(flow.DataProgress);
-            flow.FasherDeviceResponse += (s, e) => responses.Add(flow.NoResponse);
+            flow.FlasherDeviceResponse += (s, e) => responses.Add(flow.NoResponse);
         }
 
         public void Dispose()

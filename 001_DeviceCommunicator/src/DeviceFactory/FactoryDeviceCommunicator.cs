@@ -14,7 +14,7 @@ namespace DeviceCommunicator.DeviceFactory
     public class FactoryDeviceCommunicator : AbstractFlasherCommunicator
     {
         private static IDeviceCommunicator seggerUSB;
-        private static IDeviceCommunicator ftiUsb;
+        private static IDeviceCommunicator ftdiUsb;
 
         /// <summary>
         /// Create the singleton instances for the static constructor.
@@ -22,7 +22,7 @@ namespace DeviceCommunicator.DeviceFactory
         static FactoryDeviceCommunicator()
         {
             seggerUSB = new DeviceSeggerUsb();
-            ftiUsb = new DeviceFtdiUsb();
+            ftdiUsb = new DeviceFtdiUsb();
         }
 
         public DeviceTypes GetAutoDeviceType()
@@ -31,7 +31,7 @@ namespace DeviceCommunicator.DeviceFactory
             {
                 return DeviceTypes.USB_Segger;
             }
-            else if(ftiUsb.Present)
+            else if(ftdiUsb.Present)
             {
                 return DeviceTypes.USB_FTDI;
             }
@@ -55,7 +55,7 @@ namespace DeviceCommunicator.DeviceFactory
                 case DeviceTypes.USB_Segger:
                     return seggerUSB;
                 case DeviceTypes.USB_FTDI:
-                    return ftiUsb;
+                    return ftdiUsb;
                 default:
                     return new DeviceRs232(Rs232PortName);
             }

@@ -96,7 +96,7 @@ namespace DeviceCommunicator.DeviceSeggerUSB
             BackgroundWorker worker = sender as BackgroundWorker;
             byte[] rxData = new byte[READ_BUFFER_MAX_SIZE - 1];
             int rx_read_count;
-            int faiure_count = 0;
+            int failure_count = 0;
 
             while (!worker.CancellationPending)
             {
@@ -107,17 +107,17 @@ namespace DeviceCommunicator.DeviceSeggerUSB
                         rx_read_count = usb_device.ReadTimed(rxData, READ_TIMEOUT);
                         if (rx_read_count == 0)
                         {
-                            faiure_count++;
+                            failure_count++;
                         }
 
-                        if ((rx_read_count == 0) && (faiure_count == 20))
+                        if ((rx_read_count == 0) && (failure_count == 20))
                         {
                             channel_unusable = true;
                         }
 
                         if (rx_read_count > 0)
                         {
-                            faiure_count = 0;
+                            failure_count = 0;
                             rx_buffer_actual = new byte[rx_read_count];
                             Array.Copy(rxData, rx_buffer_actual, rx_read_count);
                             background_worker.ReportProgress

@@ -106,11 +106,11 @@ namespace FlasherCommunicator.HexFileCheck
                 checksum = 0;
             }
 
-            int recied_checksum;
+            int received_checksum;
 
-            recied_checksum = ValidateHexFile.HexStrToInt(s.Substring(s.Length - 2));
+            received_checksum = ValidateHexFile.HexStrToInt(s.Substring(s.Length - 2));
 
-            if (checksum == recied_checksum)
+            if (checksum == received_checksum)
             {
                 valid_record = true;
             }

@@ -33,7 +33,7 @@ namespace Flasher_UserInterface.ViewModels
         private int _selectedIndex;
         private object selectedItem;
         private readonly bool NoResponse;
-        private int previousResonse = 0;
+        private int previousResponse = 0;
         private int tempProgress = 0;
 
         public FlasherModel FlasherModel { get; set; }
@@ -165,10 +165,10 @@ namespace Flasher_UserInterface.ViewModels
             FlasherModel.ConnectionStatus = "";
             FlasherModel.IsAboutView = false;
             highLightButton("Back");
-            previousResonse = 0;
+            previousResponse = 0;
             FlasherModel.BackPathFill = (SolidColorBrush)new BrushConverter().ConvertFromString("#20FFFFFF");
             FlasherModel.BackPathFill.Freeze();
-            flasherFlow.FasherDeviceResponse -= DataResponse;
+            flasherFlow.FlasherDeviceResponse -= DataResponse;
         }
         private void ShowAboutWindow(object obj)
         {
@@ -272,7 +272,7 @@ namespace Flasher_UserInterface.ViewModels
                 FlasherModel.IsBtnProgEnabled = false;
                 FlasherModel.BrowsePathFill = (SolidColorBrush)new BrushConverter().ConvertFromString("#0C356A90");
                 FlasherModel.BrowsePathFill.Freeze();
-                flasherFlow.FasherDeviceResponse += DataResponse;
+                flasherFlow.FlasherDeviceResponse += DataResponse;
                 flasherFlow.FlasherProgressChanged += ProgressChanged;
                 flasherFlow.FlasherWorkFlow(false);
                 if (flasherFlow.NoResponse != 1 && flasherFlow.NoResponse != 2 && flasherFlow.NoResponse != 3 && flasherFlow.NoResponse != 4)
@@ -622,19 +622,19 @@ namespace Flasher_UserInterface.ViewModels
         {
             try
             {
-                if (previousResonse != 0)
+                if (previousResponse != 0)
                 {
                     return;
                 }
-                int NoResposeFlag = flasherFlow.NoResponse;
-                previousResonse = NoResposeFlag;
+                int NoResponseFlag = flasherFlow.NoResponse;
+                previousResponse = NoResponseFlag;
                 if (proName == "MainProcessor")
                 {
                     flasherFlow.ResetConnection();
                 }
                 FlasherModel.IsBackEnabled = true;
                 FlasherModel.BackPathFill = Brushes.White;
-                switch (NoResposeFlag)
+                switch (NoResponseFlag)
                 {
                     case 1:
                         FlasherModel.ConImagePath = "\\Resources\\Images\\UsbDisBlack.png";

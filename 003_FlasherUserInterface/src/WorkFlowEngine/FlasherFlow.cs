@@ -21,8 +21,8 @@ namespace Flasher_UserInterface.WorkFlowEngine
 {
     public class FlasherFlow
     {
-        private AbstractFlasherCommunicator deviceCommnunicator;
-        public ConcurrentQueue<string> DataQeue;
+        private AbstractFlasherCommunicator deviceCommunicator;
+        public ConcurrentQueue<string> DataQueue;
         private ILogger fileLogger;
         private IDeviceCommunicator channel;
         private ProcessLoopCardHexFile processLoopHexFile;
@@ -40,7 +40,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
         private ConcurrentQueue<byte[]> txData;
         private byte[] Transmitbuffer;
         public event EventHandler FlasherProgressChanged;
-        public event EventHandler FasherDeviceResponse;
+        public event EventHandler FlasherDeviceResponse;
         private string proName = string.Empty;
         public FlasherFlow()
         {
@@ -51,12 +51,12 @@ namespace Flasher_UserInterface.WorkFlowEngine
         {
             try
             {
-                if (deviceCommnunicator == null)
+                if (deviceCommunicator == null)
                 {
-                    deviceCommnunicator = new FactoryDeviceCommunicator();
+                    deviceCommunicator = new FactoryDeviceCommunicator();
                 }
 
-                channel = deviceCommnunicator.GetDeviceType("COM3", DeviceTypes.RS232);
+                channel = deviceCommunicator.GetDeviceType("COM3", DeviceTypes.RS232);
 
                 if (!Directory.Exists(_dirName))
                 {
@@ -261,7 +261,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
                     //lock
                     Monitor.Enter(monitor);
 
-                    //start waitting...
+                    //start waiting...
                     Monitor.Wait(monitor, 10000);
 
                     //unlock the monitor
@@ -362,7 +362,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
 
         protected void OnDeviceResponse()
         {
-            FasherDeviceResponse?.Invoke(null, EventArgs.Empty);
+            FlasherDeviceResponse?.Invoke(null, EventArgs.Empty);
         }
 
         public int DataProgress

@@ -1,6 +1,6 @@
 namespace FlasherCommunicator.FlasherDefinitions
 {
-    public enum FlastStates
+    public enum FlashStates
     {
         flash_ENQUIRE_BASECARD_HAS_THIS_SUBSYSTEM = 0,
         flash_INITIALISATION_STAGE_VIA_BASECARD,
