@@ -38,7 +38,7 @@ namespace Flasher_UserInterface
                 if (e.Args.Length > 0)
                 {
                     Program program = new Program();
-                    var result = program.CmdFlasher(e.Args);
+                    program.CmdFlasher(e.Args);
                     Shutdown();
                 }
                 

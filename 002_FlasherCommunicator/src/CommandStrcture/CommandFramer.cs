@@ -35,7 +35,6 @@ namespace FlasherCommunicator.CommandStrcture
             for(int count = 0; count < bytes; count++)
             {
                 ID_Code += FlasherGlobalDefinitions.TiDArray[count].ToString("X2");
-                ID_Code = ID_Code ?? "";
             }
             processor = FlasherGlobalDefinitions.Processor;
             if(processor == TProcessor.processor_M16C || processor == TProcessor.processor_M16C64 || processor == TProcessor.processor_M16C62P)

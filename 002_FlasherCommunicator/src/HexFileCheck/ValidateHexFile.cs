@@ -89,7 +89,7 @@ namespace FlasherCommunicator.HexFileCheck
 
             int checksum, count_mod;
 
-            count_mod = (int)(s.Length - 3) / 2;
+            count_mod = (s.Length - 3) / 2;
 
             checksum = 0;
 

@@ -435,7 +435,6 @@ namespace Flasher_UserInterface.ViewModels
         private void ReadWriteINI()
         {
             bool file1Flag = false, file1flagNotFound = false;
-            string FileName;
             int fileval;
             HexFileIni hexFileIni = new HexFileIni(basePath);
             string FileName_Ini01 = hexFileIni.Read("1");
@@ -459,7 +458,7 @@ namespace Flasher_UserInterface.ViewModels
                     {
                         hexFileIni.DeleteKey("State");
                         hexFileIni.Write("State", i.ToString());
-                        hexFileIni.Write("Count", 1.ToString());
+                        hexFileIni.Write("Count", "1");
                     }
 
                     file1Flag = true;
@@ -487,18 +486,15 @@ namespace Flasher_UserInterface.ViewModels
             {
                 if (CompareFiles(provval1, FlasherModel.FilePathName))
                 {
-                    FileName = provval1;
                     fileval = 1;
                 }
                 else if (CompareFiles(provval2, FlasherModel.FilePathName))
                 {
-                    FileName = provval2;
                     fileval = 2;
                 }
 
                 else
                 {
-                    FileName = provval3;
                     fileval = 3;
                 }
 
@@ -506,19 +502,19 @@ namespace Flasher_UserInterface.ViewModels
                 switch (fileval)
                 {
                     case 1:
-                        hexFileIni.Write(1.ToString(), provval1);
-                        hexFileIni.Write(2.ToString(), provval2);
-                        hexFileIni.Write(3.ToString(), provval3);
+                        hexFileIni.Write("1", provval1);
+                        hexFileIni.Write("2", provval2);
+                        hexFileIni.Write("3", provval3);
                         break;
                     case 2:
-                        hexFileIni.Write(1.ToString(), provval2);
-                        hexFileIni.Write(2.ToString(), provval1);
-                        hexFileIni.Write(3.ToString(), provval3);
+                        hexFileIni.Write("1", provval2);
+                        hexFileIni.Write("2", provval1);
+                        hexFileIni.Write("3", provval3);
                         break;
                     case 3:
-                        hexFileIni.Write(1.ToString(), provval3);
-                        hexFileIni.Write(2.ToString(), provval1);
-                        hexFileIni.Write(3.ToString(), provval2);
+                        hexFileIni.Write("1", provval3);
+                        hexFileIni.Write("2", provval1);
+                        hexFileIni.Write("3", provval2);
                         break;
                 }
             }
@@ -528,27 +524,27 @@ namespace Flasher_UserInterface.ViewModels
                 switch (fileval1)
                 {
                     case "1":
-                        fileval1 = 2.ToString();
-                        hexFileIni.Write(1.ToString(), FlasherModel.FilePathName);
-                        hexFileIni.Write(2.ToString(), provval1);
-                        hexFileIni.Write(3.ToString(), provval2);
+                        fileval1 = "2";
+                        hexFileIni.Write("1", FlasherModel.FilePathName);
+                        hexFileIni.Write("2", provval1);
+                        hexFileIni.Write("3", provval2);
                         break;
                     case "2":
-                        fileval1 = 3.ToString();
-                        hexFileIni.Write(1.ToString(), FlasherModel.FilePathName);
-                        hexFileIni.Write(2.ToString(), provval1);
-                        hexFileIni.Write(3.ToString(), provval2);
+                        fileval1 = "3";
+                        hexFileIni.Write("1", FlasherModel.FilePathName);
+                        hexFileIni.Write("2", provval1);
+                        hexFileIni.Write("3", provval2);
                         break;
                     case "3":
-                        fileval1 = 1.ToString();
-                        hexFileIni.Write(1.ToString(), FlasherModel.FilePathName);
-                        hexFileIni.Write(2.ToString(), provval1);
-                        hexFileIni.Write(3.ToString(), provval2);
+                        fileval1 = "1";
+                        hexFileIni.Write("1", FlasherModel.FilePathName);
+                        hexFileIni.Write("2", provval1);
+                        hexFileIni.Write("3", provval2);
                         break;
                 };
 
-                hexFileIni.Write("State", fileval1.ToString());
-                hexFileIni.Write("Count", 0.ToString());
+                hexFileIni.Write("State", fileval1);
+                hexFileIni.Write("Count", "0");
             }
         }
 

@@ -89,7 +89,7 @@ namespace Flasher_UserInterface.WorkFlowEngine
 
         private void Channel_OnRxReceived(object sender, TOnRxReceivedArgs e)
         {
-            if (e.Data[0] == (byte)0x06)
+            if (e.Data[0] == 0x06)
             {
                 mainProcWorkFlow.DataReceiveHandler(e.Data, e.Data.Length);
                 if (mainProcWorkFlow.Transmitbuffer != null)
@@ -154,10 +154,9 @@ namespace Flasher_UserInterface.WorkFlowEngine
                 if (hexResLC == "hex_file_OPEN_OK")
                 {
                     proName = "LoopCard";
-                    List<object> fileList1 = new List<object>();
-                    fileList1 = GetHexInfo();
-                    var endAddLC = (uint)fileList1[2];
-                    var verAddLC = (uint)fileList1[12];
+                    List<object> hexInfo = GetHexInfo();
+                    var endAddLC = (uint)hexInfo[2];
+                    var verAddLC = (uint)hexInfo[12];
                     getLoopHexFileInfo = null;
                     if (endAddLC != verAddLC)
                     {
