@@ -23,7 +23,7 @@ namespace Flasher_UserInterface.ViewModels
         private FlasherFlow flasherFlow;
         private int dataProgress;
         private List<object> fileList = new List<object>();
-        private List<string> fileList1 = new List<string>();
+        private List<string> recentFiles = new List<string>();
         private List<string> timeList = new List<string>();
         private string proName = string.Empty;
         private readonly BackgroundWorker worker;
@@ -91,7 +91,7 @@ namespace Flasher_UserInterface.ViewModels
             worker = new BackgroundWorker();
         }
 
-        private void ProgressChanged1(object sender, ProgressChangedEventArgs e)
+        private void WorkerProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             FlasherModel.ProgressBarValue = e.ProgressPercentage;
         }
@@ -207,11 +207,11 @@ namespace Flasher_UserInterface.ViewModels
                 UpdateRecentHex();
                 FlasherModel.IsVisibleConBar = Visibility.Hidden;
                 FlasherModel.IsVisibleShowFiles = Visibility.Visible;
-                if (fileList1.Count > 0)
+                if (recentFiles.Count > 0)
                 {
-                    if (fileList1[0] != "") HexFileInfo.Add(new HexFileModel { HexFile = Path.GetFileName(fileList1[0]), HexPathName = fileList1[0], Time = timeList[0] });
-                    if (fileList1[1] != "") HexFileInfo.Add(new HexFileModel { HexFile = Path.GetFileName(fileList1[1]), HexPathName = fileList1[1], Time = timeList[1] });
-                    if (fileList1[2] != "") HexFileInfo.Add(new HexFileModel { HexFile = Path.GetFileName(fileList1[2]), HexPathName = fileList1[2], Time = timeList[2] });
+                    if (recentFiles[0] != "") HexFileInfo.Add(new HexFileModel { HexFile = Path.GetFileName(recentFiles[0]), HexPathName = recentFiles[0], Time = timeList[0] });
+                    if (recentFiles[1] != "") HexFileInfo.Add(new HexFileModel { HexFile = Path.GetFileName(recentFiles[1]), HexPathName = recentFiles[1], Time = timeList[1] });
+                    if (recentFiles[2] != "") HexFileInfo.Add(new HexFileModel { HexFile = Path.GetFileName(recentFiles[2]), HexPathName = recentFiles[2], Time = timeList[2] });
                 }
             }
             catch (Exception)
@@ -221,7 +221,7 @@ namespace Flasher_UserInterface.ViewModels
         }
         private void UpdateRecentHex()
         {
-            fileList1.Clear();
+            recentFiles.Clear();
             timeList.Clear();
             HexFileInfo.Clear();
             HexFileIni hexFileIni = new HexFileIni(basePath);
@@ -231,9 +231,9 @@ namespace Flasher_UserInterface.ViewModels
                 string HexFile02 = hexFileIni.Read("2");
                 string HexFile03 = hexFileIni.Read("3");
 
-                fileList1.Add(HexFile01);
-                fileList1.Add(HexFile02);
-                fileList1.Add(HexFile03);
+                recentFiles.Add(HexFile01);
+                recentFiles.Add(HexFile02);
+                recentFiles.Add(HexFile03);
 
                 UpdateHexGrid();
             }
@@ -245,9 +245,9 @@ namespace Flasher_UserInterface.ViewModels
         {
             for (int i = 0; i <= 2; i++)
             {
-                if (fileList1[i] != "")
+                if (recentFiles[i] != "")
                 {
-                    FileInfo finfo = new FileInfo(fileList1[i]);
+                    FileInfo finfo = new FileInfo(recentFiles[i]);
                     DateTime dateTime = finfo.CreationTime;
                     timeList.Add(dateTime.ToString());
                 }
@@ -434,8 +434,8 @@ namespace Flasher_UserInterface.ViewModels
         /// </summary>
         private void ReadWriteINI()
         {
-            bool file1Flag = false, file1flagNotFound = false;
-            int fileval;
+            bool freeKeyFound = false, fileNotRecent = false;
+            int recentIndex;
             HexFileIni hexFileIni = new HexFileIni(basePath);
             string FileName_Ini01 = hexFileIni.Read("1");
             string FileName_Ini02 = hexFileIni.Read("2");
@@ -461,89 +461,88 @@ namespace Flasher_UserInterface.ViewModels
                         hexFileIni.Write("Count", "1");
                     }
 
-                    file1Flag = true;
+                    freeKeyFound = true;
                     break;
                 }
                 else
                 {
-                    file1Flag = false;
+                    freeKeyFound = false;
                 }
             }
 
             // Read the path values from INI file
-            string provval1 = hexFileIni.Read("1");
-            string provval2 = hexFileIni.Read("2");
-            string provval3 = hexFileIni.Read("3");
-            if (provval1 != FlasherModel.FilePathName && provval2 != FlasherModel.FilePathName && provval3 != FlasherModel.FilePathName)
+            string recentFile1 = hexFileIni.Read("1");
+            string recentFile2 = hexFileIni.Read("2");
+            string recentFile3 = hexFileIni.Read("3");
+            if (recentFile1 != FlasherModel.FilePathName && recentFile2 != FlasherModel.FilePathName && recentFile3 != FlasherModel.FilePathName)
             {
-                file1flagNotFound = true;
+                fileNotRecent = true;
             }
 
-            string fileval1 = hexFileIni.Read("State");
-            string fileval2 = hexFileIni.Read("Count");
+            string state = hexFileIni.Read("State");
 
-            if (!file1flagNotFound)
+            if (!fileNotRecent)
             {
-                if (CompareFiles(provval1, FlasherModel.FilePathName))
+                if (CompareFiles(recentFile1, FlasherModel.FilePathName))
                 {
-                    fileval = 1;
+                    recentIndex = 1;
                 }
-                else if (CompareFiles(provval2, FlasherModel.FilePathName))
+                else if (CompareFiles(recentFile2, FlasherModel.FilePathName))
                 {
-                    fileval = 2;
+                    recentIndex = 2;
                 }
 
                 else
                 {
-                    fileval = 3;
+                    recentIndex = 3;
                 }
 
 
-                switch (fileval)
+                switch (recentIndex)
                 {
                     case 1:
-                        hexFileIni.Write("1", provval1);
-                        hexFileIni.Write("2", provval2);
-                        hexFileIni.Write("3", provval3);
+                        hexFileIni.Write("1", recentFile1);
+                        hexFileIni.Write("2", recentFile2);
+                        hexFileIni.Write("3", recentFile3);
                         break;
                     case 2:
-                        hexFileIni.Write("1", provval2);
-                        hexFileIni.Write("2", provval1);
-                        hexFileIni.Write("3", provval3);
+                        hexFileIni.Write("1", recentFile2);
+                        hexFileIni.Write("2", recentFile1);
+                        hexFileIni.Write("3", recentFile3);
                         break;
                     case 3:
-                        hexFileIni.Write("1", provval3);
-                        hexFileIni.Write("2", provval1);
-                        hexFileIni.Write("3", provval2);
+                        hexFileIni.Write("1", recentFile3);
+                        hexFileIni.Write("2", recentFile1);
+                        hexFileIni.Write("3", recentFile2);
                         break;
                 }
             }
 
-            if (!file1Flag & file1flagNotFound)
+            if (!freeKeyFound & fileNotRecent)
             {
-                switch (fileval1)
+                switch (state)
                 {
                     case "1":
-                        fileval1 = "2";
+                        state = "2";
                         hexFileIni.Write("1", FlasherModel.FilePathName);
-                        hexFileIni.Write("2", provval1);
-                        hexFileIni.Write("3", provval2);
+                        hexFileIni.Write("2", recentFile1);
+                        hexFileIni.Write("3", recentFile2);
                         break;
                     case "2":
-                        fileval1 = "3";
+                        state = "3";
                         hexFileIni.Write("1", FlasherModel.FilePathName);
-                        hexFileIni.Write("2", provval1);
-                        hexFileIni.Write("3", provval2);
+                        hexFileIni.Write("2", recentFile1);
+                        hexFileIni.Write("3", recentFile2);
                         break;
                     case "3":
-                        fileval1 = "1";
+                        state = "1";
                         hexFileIni.Write("1", FlasherModel.FilePathName);
-                        hexFileIni.Write("2", provval1);
-                        hexFileIni.Write("3", provval2);
+                        hexFileIni.Write("2", recentFile1);
+                        hexFileIni.Write("3", recentFile2);
                         break;
                 };
 
-                hexFileIni.Write("State", fileval1);
+                hexFileIni.Write("State", state);
                 hexFileIni.Write("Count", "0");
             }
         }
